@@ -1,0 +1,7 @@
+namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Models.Optimizely
+{
+    public class OptimizelyPageModel
+    {
+        public string Name { get; set; }
+    }
+}
