@@ -12,5 +12,6 @@ public enum ActivationStatus
     NotValid=0,
     MaxSurpassed,
     Activated,
-    NotVerified
+    NotVerified,
+    Required
 }

@@ -67,7 +67,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
             var licenseManager = LicenseManager.GetLicenseManager();
 
             var licenseStatus = licenseManager.GetLicenseStatus();
-            if (licenseStatus != LicenseStatus.Active)
+            if (licenseStatus != LicenseStatus.Valid)
             {
                 // The message of this exception is the status name. GetMessageErrorLicense maps
                 // that name to the text shown to the user.

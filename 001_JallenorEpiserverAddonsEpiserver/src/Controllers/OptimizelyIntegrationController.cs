@@ -499,7 +499,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
                         Status = "not_started"
                     };
 
-                    var oExperiment = experimentsApi.CreateExperiment(newExperiment, Optimizely.Client.Api.Enums.StateAction.Draft);
+                    var oExperiment = experimentsApi.CreateExperiment(newExperiment, Optimizely.Client.Api.Enums.StateAction.None);
 
                     var contentReference = new ContentReference(blockReferenceId.Value);
 

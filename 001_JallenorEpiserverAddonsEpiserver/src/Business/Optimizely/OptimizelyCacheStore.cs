@@ -1,14 +1,9 @@
 using EPiServer;
 using EPiServer.Core;
-using EPiServer.DataAbstraction;
 using EPiServer.Editor;
-using EPiServer.Globalization;
 using EPiServer.ServiceLocation;
 using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.DynamicDataStore;
-using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Common;
-using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Common.Extensions;
 using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Models.Optimizely;
-using Jallenor.Optimizely.Client.Services;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Jallenor.Licensing.Client.Http;
-using Jallenor.Licensing.Common.DB;
 using Jallenor.Licensing.Common.JsonData;
 using Jallenor.Licensing.Common.LicenseData;
 using Jallenor.Licensing.Common.Util;

@@ -1,4 +1,3 @@
-using Jallenor.Licensing.Common.DB;
 using Jallenor.Licensing.Common.Exceptions;
 using Jallenor.Licensing.Common.LicenseData;
 using Jallenor.Licensing.Common.Util;

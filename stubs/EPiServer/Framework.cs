@@ -1,0 +1,158 @@
+// Stand-in for the content platform's API: initialization modules, client resources and logging.
+using EPiServer.Framework.Initialization;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using System.Web.Compilation;
+
+namespace EPiServer.Framework
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class InitializableModuleAttribute : Attribute
+    {
+    }
+
+    public interface IInitializableModule
+    {
+        void Initialize(InitializationEngine context);
+        void Uninitialize(InitializationEngine context);
+    }
+}
+
+namespace EPiServer.Framework.Initialization
+{
+    /// <summary>
+    /// Finds the [InitializableModule] types of the loaded assemblies and initializes each.
+    /// </summary>
+    public class InitializationEngine
+    {
+        public void Initialize()
+        {
+            foreach (var type in TypesWith<InitializableModuleAttribute>())
+            {
+                ((IInitializableModule)Activator.CreateInstance(type)).Initialize(this);
+            }
+        }
+
+        public static IEnumerable<Type> TypesWith<TAttribute>() where TAttribute : Attribute
+        {
+            var assemblies = Data.Dynamic.Hosting.ApplicationPath != null ? BuildManager.GetReferencedAssemblies().Cast<Assembly>() : AppDomain.CurrentDomain.GetAssemblies();
+            return assemblies.Where(item => !item.IsDynamic).SelectMany(LoadableTypes)
+                .Where(item => !item.IsAbstract && item.GetCustomAttributes(typeof(TAttribute), false).Any()).ToList();
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(item => item != null);
+            }
+        }
+    }
+}
+
+namespace EPiServer.Framework.Web.Resources
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ClientResourceRegisterAttribute : Attribute
+    {
+    }
+
+    public interface IClientResourceRegister
+    {
+        void RegisterResources(IRequiredClientResourceList requiredResources, HttpContextBase context);
+    }
+
+    public interface IRequiredClientResourceList
+    {
+        ClientResource RequireScript(string path, string name);
+        ClientResource RequireScriptInline(string inlineContent);
+    }
+
+    public class ClientResource
+    {
+        public string Path { get; set; }
+        public string Name { get; set; }
+        public string InlineContent { get; set; }
+        public bool IsAtHeader { get; private set; }
+
+        public ClientResource AtHeader()
+        {
+            IsAtHeader = true;
+            return this;
+        }
+
+        public string ToHtmlString()
+        {
+            return Path != null
+                ? string.Format("<script src=\"{0}\"></script>", HttpUtility.HtmlAttributeEncode(Path))
+                : string.Format("<script>{0}</script>", InlineContent);
+        }
+    }
+
+    /// <summary>
+    /// Keeps what was required, so that a page can write it out.
+    /// </summary>
+    public class RequiredClientResourceList : IRequiredClientResourceList
+    {
+        public List<ClientResource> Resources { get; } = new List<ClientResource>();
+
+        public ClientResource RequireScript(string path, string name)
+        {
+            var resource = new ClientResource { Path = path, Name = name };
+            Resources.Add(resource);
+            return resource;
+        }
+
+        public ClientResource RequireScriptInline(string inlineContent)
+        {
+            var resource = new ClientResource { InlineContent = inlineContent };
+            Resources.Add(resource);
+            return resource;
+        }
+
+        /// <summary>
+        /// The resources that every [ClientResourceRegister] type requires for the request.
+        /// </summary>
+        public static RequiredClientResourceList ForRequest(HttpContextBase context)
+        {
+            var list = new RequiredClientResourceList();
+            foreach (var type in InitializationEngine.TypesWith<ClientResourceRegisterAttribute>())
+            {
+                ((IClientResourceRegister)Activator.CreateInstance(type)).RegisterResources(list, context);
+            }
+            return list;
+        }
+    }
+}
+
+namespace EPiServer.Logging
+{
+    public interface ILogger
+    {
+        void Error(string message);
+    }
+
+    public static class LogManager
+    {
+        public static ILogger GetLogger()
+        {
+            return new TraceLogger();
+        }
+
+        private class TraceLogger : ILogger
+        {
+            public void Error(string message)
+            {
+                Trace.TraceError(message);
+            }
+        }
+    }
+}
