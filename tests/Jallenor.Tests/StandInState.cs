@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace Jallenor.Tests
@@ -16,6 +18,22 @@ namespace Jallenor.Tests
     [Collection("StandIn")]
     public abstract class StandInTest
     {
+        /// <summary>
+        /// Under Mono, System.Web's runtime (reached through HttpUtility, outside a site too) puts
+        /// its own configuration system in place of the test's App.config, which then reads no
+        /// appSettings. The runtime is reached once here and the App.config's system put back.
+        /// </summary>
+        static StandInTest()
+        {
+            var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            var appConfig = ConfigurationManager.AppSettings.Count > 0 ? field?.GetValue(null) : null;
+            System.Web.HttpUtility.UrlEncode("a b");
+            if (appConfig != null)
+            {
+                field.SetValue(null, appConfig);
+            }
+        }
+
         protected StandInTest()
         {
             var appData = Path.Combine(Environment.CurrentDirectory, "App_Data");

@@ -56,10 +56,10 @@ namespace Jallenor.Optimizely.Client.Http
                     JArray = JArray.Parse(jsonResult),
                 };
 
-                // The key is matched case-sensitively against "LINK". FirstOrDefault yields a
-                // default pair with a null key when nothing matches, so the key is tested rather
-                // than the pair.
-                var linksFound = response.Headers.FirstOrDefault(item => item.Key.Equals("LINK"));
+                // Header names are case-insensitive, so the key is matched against "LINK" ignoring
+                // case. FirstOrDefault yields a default pair with a null key when nothing matches,
+                // so the key is tested rather than the pair.
+                var linksFound = response.Headers.FirstOrDefault(item => item.Key.Equals("LINK", StringComparison.OrdinalIgnoreCase));
 
                 if (!string.IsNullOrEmpty(linksFound.Key))
                     result.Link = linksFound.Value;
