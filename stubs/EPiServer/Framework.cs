@@ -39,9 +39,16 @@ namespace EPiServer.Framework.Initialization
 
         public static IEnumerable<Type> TypesWith<TAttribute>() where TAttribute : Attribute
         {
+            return LoadedTypes().Where(item => !item.IsAbstract && item.GetCustomAttributes(typeof(TAttribute), false).Any()).ToList();
+        }
+
+        /// <summary>
+        /// The types of the site's assemblies in a site, else of the loaded assemblies.
+        /// </summary>
+        public static IEnumerable<Type> LoadedTypes()
+        {
             var assemblies = Data.Dynamic.Hosting.ApplicationPath != null ? BuildManager.GetReferencedAssemblies().Cast<Assembly>() : AppDomain.CurrentDomain.GetAssemblies();
-            return assemblies.Where(item => !item.IsDynamic).SelectMany(LoadableTypes)
-                .Where(item => !item.IsAbstract && item.GetCustomAttributes(typeof(TAttribute), false).Any()).ToList();
+            return assemblies.Where(item => !item.IsDynamic).SelectMany(LoadableTypes);
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)

@@ -70,8 +70,8 @@ namespace Jallenor.Tests
         {
             new CustomRouteInitialization().Initialize(new InitializationEngine());
 
-            Assert.Equal("ConfigOptimizelyIntegration", ControllerFor("~/ConfigOptimizelyIntegration/SaveConfiguration"));
-            Assert.Equal("OptimizelyIntegration", ControllerFor("~/OptimizelyIntegration"));
+            Assert.Equal("ConfigOptimizelyIntegration", ControllerFor("/ConfigOptimizelyIntegration/SaveConfiguration"));
+            Assert.Equal("OptimizelyIntegration", ControllerFor("/OptimizelyIntegration"));
         }
 
         private static object ControllerFor(string path)
@@ -90,32 +90,6 @@ namespace Jallenor.Tests
             Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?><License>", xml);
             Assert.Contains("<Name>Someone</Name>", xml);
             Assert.DoesNotContain("xmlns", xml);
-        }
-
-        private class PathContext : HttpContextBase
-        {
-            private readonly HttpRequestBase _request;
-
-            public PathContext(string path)
-            {
-                _request = new PathRequest(path);
-            }
-
-            public override HttpRequestBase Request => _request;
-        }
-
-        private class PathRequest : HttpRequestBase
-        {
-            private readonly string _path;
-
-            public PathRequest(string path)
-            {
-                _path = path;
-            }
-
-            public override string AppRelativeCurrentExecutionFilePath => _path;
-
-            public override string PathInfo => string.Empty;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Web;
 using Xunit;
 
 namespace Jallenor.Tests
@@ -41,6 +42,37 @@ namespace Jallenor.Tests
             {
                 Directory.Delete(appData, true);
             }
+        }
+    }
+
+    /// <summary>
+    /// A request for a path, e.g. "/about/", as routing and the client resource register read it.
+    /// </summary>
+    public class PathContext : HttpContextBase
+    {
+        private readonly HttpRequestBase _request;
+
+        public PathContext(string path)
+        {
+            _request = new PathRequest(path);
+        }
+
+        public override HttpRequestBase Request => _request;
+
+        private class PathRequest : HttpRequestBase
+        {
+            private readonly string _path;
+
+            public PathRequest(string path)
+            {
+                _path = path;
+            }
+
+            public override string AppRelativeCurrentExecutionFilePath => "~" + _path;
+
+            public override string FilePath => _path;
+
+            public override string PathInfo => string.Empty;
         }
     }
 }
