@@ -42,13 +42,18 @@ namespace EPiServer.Framework.Initialization
             return LoadedTypes().Where(item => !item.IsAbstract && item.GetCustomAttributes(typeof(TAttribute), false).Any()).ToList();
         }
 
+        private static readonly Lazy<List<Type>> _siteTypes = new Lazy<List<Type>>(
+            () => BuildManager.GetReferencedAssemblies().Cast<Assembly>().SelectMany(LoadableTypes).ToList());
+
         /// <summary>
-        /// The types of the site's assemblies in a site, else of the loaded assemblies.
+        /// The types of the site's assemblies in a site, read once as they stay the same for the
+        /// application's life; else of the assemblies loaded so far.
         /// </summary>
         public static IEnumerable<Type> LoadedTypes()
         {
-            var assemblies = Data.Dynamic.Hosting.ApplicationPath != null ? BuildManager.GetReferencedAssemblies().Cast<Assembly>() : AppDomain.CurrentDomain.GetAssemblies();
-            return assemblies.Where(item => !item.IsDynamic).SelectMany(LoadableTypes);
+            return Data.Dynamic.Hosting.ApplicationPath != null
+                ? _siteTypes.Value
+                : AppDomain.CurrentDomain.GetAssemblies().Where(item => !item.IsDynamic).SelectMany(LoadableTypes);
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
