@@ -155,7 +155,7 @@ namespace OptimizelyApi
             }
             else if (sub == null && method == "PATCH")
             {
-                Write(response, 200, Update(item, body, query["action"]));
+                Write(response, 200, NumberVariations(name, Update(item, body, query["action"])));
             }
             else if (sub == null && method == "DELETE")
             {
@@ -229,8 +229,21 @@ namespace OptimizelyApi
             {
                 body["status"] = StatusFor(action) ?? "not_started";
             }
-            _items[name].Add(body);
+            _items[name].Add(NumberVariations(name, body));
             return body;
+        }
+
+        /// <summary>
+        /// Gives each variation of an experiment that has no variation_id a new id.
+        /// </summary>
+        private JObject NumberVariations(string name, JObject item)
+        {
+            var variations = name == "experiments" ? item["variations"] as JArray : null;
+            foreach (var variation in (variations ?? new JArray()).OfType<JObject>().Where(row => row["variation_id"] == null || row["variation_id"].Type == JTokenType.Null))
+            {
+                variation["variation_id"] = _nextId++;
+            }
+            return item;
         }
 
         /// <summary>
