@@ -88,6 +88,10 @@ namespace Jallenor.Tests
             OptimizelyBusiness.SaveAudience(1, or, config);
             Assert.True(JToken.DeepEquals(JToken.Parse($"['and',['or',['or',{first}],['or',{second}]]]"), StoredConditions("Any")));
 
+            var days = new VisitorGroup { Name = "Weekdays", CriteriaOperator = CriteriaOperator.And, Criteria = new List<VisitorGroupCriterion> { new VisitorGroupCriterion { Model = new TimeOfDayModel { EndTime = new DateTime(2000, 1, 1, 17, 0, 0), Monday = true, Friday = true } } } };
+            OptimizelyBusiness.SaveAudience(1, days, config);
+            Assert.EndsWith("monday,friday", (string)StoredConditions("Weekdays")[1][1][1]["value"]);
+
             var other = new VisitorGroup { Name = "Returning", Criteria = new List<VisitorGroupCriterion> { new VisitorGroupCriterion { Model = new object() }, and.Criteria[0] } };
             OptimizelyBusiness.SaveAudience(1, other, config);
             var code = StoredConditions("Returning");

@@ -150,11 +150,11 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                         criteria = SetCriteriaBefore(criteria, visitorGroupFound, firstTime);
                         // With both times and two days set, the value reads
                         // "09:00_17:00_monday,friday".
-                        criteria += "[\"or\",{\"type\": \"time_and_day\", \"value\":";
+                        criteria += "[\"or\",{\"type\": \"time_and_day\", \"value\":\"";
                         var dateCriteria = (TimeOfDayModel)item.Model;
                         if (dateCriteria.StartTime.HasValue)
                         {
-                            criteria += "\"" + dateCriteria.StartTime.Value.ToString("HH:mm");
+                            criteria += dateCriteria.StartTime.Value.ToString("HH:mm");
                         }
 
                         if (dateCriteria.EndTime.HasValue)
