@@ -2,11 +2,16 @@ using EPiServer.Framework.Initialization;
 using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business;
 using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.DynamicDataStore;
 using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Initialization;
+using Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers;
 using Jallenor.Licensing.Common.LicenseData;
 using Jallenor.Licensing.Common.Util;
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Principal;
 using System.Web;
+using System.Web.Helpers;
+using System.Web.Mvc;
 using System.Web.Routing;
 using System.Xml;
 using Xunit;
@@ -66,17 +71,55 @@ namespace Jallenor.Tests
         }
 
         [Fact]
-        public void RoutesReachTheAddOnControllers()
+        public void RoutesReachTheAddOnControllersWhoseActionsAdmitAdministrators()
         {
             new CustomRouteInitialization().Initialize(new InitializationEngine());
 
             Assert.Equal("ConfigOptimizelyIntegration", ControllerFor("/ConfigOptimizelyIntegration/SaveConfiguration"));
             Assert.Equal("OptimizelyIntegration", ControllerFor("/OptimizelyIntegration"));
+
+            Assert.Null(Authorize(typeof(ConfigOptimizelyIntegrationController), "ClearCache", "Administrators"));
+            Assert.IsType<HttpUnauthorizedResult>(Authorize(typeof(ConfigOptimizelyIntegrationController), "ClearCache", "WebEditors"));
+            Assert.IsType<HttpUnauthorizedResult>(Authorize(typeof(OptimizelyIntegrationController), "SetWinner", "WebEditors"));
+            Assert.Null(Authorize(typeof(OptimizelyIntegrationController), "GetResultNumberOfVisitsCriteria"));
+            Assert.Throws<HttpAntiForgeryException>(() => Authorize(typeof(ConfigOptimizelyIntegrationController), "SaveConfiguration", "WebAdmins"));
         }
 
         private static object ControllerFor(string path)
         {
             return RouteTable.Routes.GetRouteData(new PathContext(path)).Values["controller"];
+        }
+
+        /// <summary>
+        /// Runs the action's authorization filters, as MVC does before the action, for a user in
+        /// the roles (no roles: a visitor who is not signed in); null when the request may go on.
+        /// </summary>
+        private static ActionResult Authorize(Type controllerType, string action, params string[] roles)
+        {
+            var http = new HttpContext(new HttpRequest(string.Empty, "http://localhost/", string.Empty), new HttpResponse(TextWriter.Null))
+            {
+                User = new GenericPrincipal(new GenericIdentity(roles.Length > 0 ? "user" : string.Empty), roles)
+            };
+            var controllerContext = new ControllerContext(new HttpContextWrapper(http), new RouteData(), (ControllerBase)Activator.CreateInstance(controllerType));
+            var actionDescriptor = new ReflectedActionDescriptor(controllerType.GetMethod(action), action, new ReflectedControllerDescriptor(controllerType));
+            var context = new AuthorizationContext(controllerContext, actionDescriptor);
+            HttpContext.Current = http;
+            try
+            {
+                foreach (var filter in FilterProviders.Providers.GetFilters(controllerContext, actionDescriptor).Select(item => item.Instance).OfType<IAuthorizationFilter>())
+                {
+                    filter.OnAuthorization(context);
+                    if (context.Result != null)
+                    {
+                        break;
+                    }
+                }
+                return context.Result;
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
         RequiredAccess = AccessLevel.Administer,
         Area = PlugInArea.AdminMenu
     )]
-    [Authorize]
+    [Authorize(Roles = "Administrators,WebAdmins")]
     public class ConfigOptimizelyIntegrationController : Controller
     {
         /// <summary>
@@ -84,6 +84,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
         /// <param name="formData">The form data.</param>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveConfiguration(ConfigOptimizelyIntegrationModel formData)
         {
             if (ModelState.IsValid)

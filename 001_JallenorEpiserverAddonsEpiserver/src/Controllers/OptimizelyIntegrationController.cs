@@ -20,7 +20,7 @@ using System.Web.Mvc;
 
 namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
 {
-    [Authorize, IFrameComponent(Title = "Episerver Optimizely Plus", Url = "~/OptimizelyIntegration", Categories = "cms", AllowedRoles = "Administrators,WebAdmins", ReloadOnContextChange = true, KeepUrlOnContextChange = true, PlugInAreas = "/episerver/shell/dashboard")]
+    [Authorize(Roles = "Administrators,WebAdmins"), IFrameComponent(Title = "Episerver Optimizely Plus", Url = "~/OptimizelyIntegration", Categories = "cms", AllowedRoles = "Administrators,WebAdmins", ReloadOnContextChange = true, KeepUrlOnContextChange = true, PlugInAreas = "/episerver/shell/dashboard")]
     public class OptimizelyIntegrationController : Controller
     {
         readonly ILogger _log = LogManager.GetLogger();
