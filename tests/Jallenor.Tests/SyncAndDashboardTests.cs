@@ -84,6 +84,8 @@ namespace Jallenor.Tests
         public void DashboardReadsTheSyncedDataAndRefreshesFromTheService()
         {
             var store = new OptimizelyDdsStore();
+            Assert.Empty(store.GetInitialData(null, null, false));
+            Assert.Empty(store.GetListAllProjects());
             OptimizelyBusiness.ExecuteProcessJob();
 
             var initial = store.GetInitialData(null, null, false);
@@ -108,8 +110,9 @@ namespace Jallenor.Tests
             Assert.Equal("Hero", store.GetExperiment(11, false).ExperimentName);
             Assert.Equal(new long[] { 2, 1 }, store.GetListAllProjects().Select(item => item.ProjectId));
 
-            new ExperimentApi(null, Token).CreateExperiment(new Experiment { Name = "New", ProjectId = 1 }, StateAction.Start);
+            var created = new ExperimentApi(null, Token).CreateExperiment(new Experiment { Name = "New", ProjectId = 1 }, StateAction.Start);
             Assert.Equal(2, store.GetInitialData(1, null, false)[0].Experiments.Count);
+            Assert.False(store.GetExperiment(created.IdOriginal.Value, true).Selected);
             Assert.Equal(3, store.GetInitialData(1, null, true)[0].Experiments.Count);
             Assert.Equal(3, store.GetInitialData(1, null, false)[0].Experiments.Count);
         }

@@ -18,7 +18,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
 
             OptimizelyExperimentHelper resultItem = null;
             OptimizelyProjectHelper optimizelyProjectHelper = null;
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
             var config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
 
             if (forceRefreshCache && config != null)
@@ -27,15 +27,18 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                 var itemExperiment = OptimizelyBusiness.GetExperimentApi(personalToken, experimentId);
 
                 // The experiment is looked up inside the project it reports it belongs to. The
-                // refreshed experiment and results are written into the existing cache entry, and
-                // the search below then reads them back from the cache.
+                // refreshed experiment and results are written into the existing cache entry, if
+                // there is one, and the search below then reads them back from the cache.
                 var optimizelyProjectHelperTmp = optimizelyDataDds.ProjectData.FirstOrDefault(item => item.ProjectId == itemExperiment.ProjectId);
-                var experimentItemTmp = optimizelyProjectHelperTmp.ExperimentsHelper.FirstOrDefault(item =>  item.ExperimentId == itemExperiment.IdOriginal);
-                experimentItemTmp.Experiment = itemExperiment;
-                var experimentResults = OptimizelyBusiness.GetlExperimentResultsApi(config.PersonalToken,
-                itemExperiment.IdOriginal.Value);
-                experimentItemTmp.ExperimentResults = experimentResults;
-                optimizelyDataDds.Save(false);
+                var experimentItemTmp = optimizelyProjectHelperTmp?.ExperimentsHelper.FirstOrDefault(item =>  item.ExperimentId == itemExperiment.IdOriginal);
+                if (experimentItemTmp != null)
+                {
+                    experimentItemTmp.Experiment = itemExperiment;
+                    var experimentResults = OptimizelyBusiness.GetlExperimentResultsApi(config.PersonalToken,
+                    itemExperiment.IdOriginal.Value);
+                    experimentItemTmp.ExperimentResults = experimentResults;
+                    optimizelyDataDds.Save(false);
+                }
             }
 
             // The experiment id is searched across all cached projects. The first project that
@@ -90,7 +93,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
 
         public List<OptimizelyProjectExperimentModel> GetInitialData(long? projectId, string tab, bool? forceRefreshCache)
         {
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
             var manageProjects = new List<OptimizelyProjectExperimentModel>();
             // Until the cached data reports Finished, callers get an empty list: no project tabs
             // are built and no forced refresh runs, even when one is requested.
@@ -264,7 +267,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         public List<OptimizelyProjectModel> GetListAllProjects()
         {
             var result = new List<OptimizelyProjectModel>();
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
             var config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
             if (config == null) return result;
 
@@ -303,7 +306,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         public List<OptimizelyAudienceModel> ProcessAudiences(long projectId, bool forceRefreshCache)
         {
             var resultModels = new List<OptimizelyAudienceModel>();
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
 
             var projectResultItem =
                 optimizelyDataDds.ProjectData.FirstOrDefault(item => item.ProjectId == projectId);
@@ -342,7 +345,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         public List<OptimizelyEventTypeModel> ProcessEvent(long projectId, bool forceRefreshCache)
         {
             var model = new List<OptimizelyEventTypeModel>();
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
 
             var projectResultItem =
                 optimizelyDataDds.ProjectData.FirstOrDefault(item => item.ProjectId == projectId);
@@ -370,7 +373,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         public List<OptimizelyExperimentModel> ProcessExperiments(long projectId, bool forceRefreshCache)
         {
             var models = new List<OptimizelyExperimentModel>();
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
 
             // Only the first experiment in cache order is marked selected and gets its variations
             // built. The others carry just their summary fields, so a dashboard with many
@@ -434,7 +437,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         public List<OptimizelyPageModel> ProcessPages(long projectId, bool forceRefreshCache)
         {
             var models = new List<OptimizelyPageModel>();
-            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds();
+            var optimizelyDataDds = OptimizelyDataDds.GetOptimizelyDataDds() ?? new OptimizelyDataDds();
 
             var projectResultItem = optimizelyDataDds.ProjectData.FirstOrDefault(item => item.ProjectId == projectId);
             var config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
