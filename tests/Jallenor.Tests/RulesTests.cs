@@ -46,6 +46,7 @@ namespace Jallenor.Tests
             Assert.Equal("$12.34", revenue.TotalRevenue);
             Assert.Equal("$5.67", revenue.RevenuePerVisitor);
             Assert.Equal(2, rows[1].Results.Count);
+            Assert.Null(OptimizelyBusiness.ProcessVariation(experiment, results, new List<Event>())[1].Results[0].Goal);
         }
 
         private static VisitorGroup TimeGroup(CriteriaOperator criteriaOperator)

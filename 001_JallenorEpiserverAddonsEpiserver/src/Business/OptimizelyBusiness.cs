@@ -427,7 +427,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                         if (metric.EventId != null)
                         {
                             var itemEvent = listEvents.FirstOrDefault(item => item.IdOriginal == metric.EventId);
-                            outputMetricVariation.MetricName = itemEvent.Name;
+                            outputMetricVariation.MetricName = itemEvent?.Name;
                         }
                     }
 
