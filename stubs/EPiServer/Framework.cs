@@ -110,7 +110,8 @@ namespace EPiServer.Framework.Web.Resources
     }
 
     /// <summary>
-    /// Keeps what was required, so that a page can write it out.
+    /// Keeps what was required, so that a page can write it out. A script is required once by its
+    /// name: requiring a name again gives the script first required under it.
     /// </summary>
     public class RequiredClientResourceList : IRequiredClientResourceList
     {
@@ -118,8 +119,12 @@ namespace EPiServer.Framework.Web.Resources
 
         public ClientResource RequireScript(string path, string name)
         {
-            var resource = new ClientResource { Path = path, Name = name };
-            Resources.Add(resource);
+            var resource = Resources.FirstOrDefault(item => item.Name == name);
+            if (resource == null)
+            {
+                resource = new ClientResource { Path = path, Name = name };
+                Resources.Add(resource);
+            }
             return resource;
         }
 

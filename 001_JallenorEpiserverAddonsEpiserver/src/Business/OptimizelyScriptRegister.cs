@@ -30,7 +30,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business {
                 foreach (var item in value.ListProjectId) {
                     // One header script per configured project id.
                     var pathScript = string.Format(@"https://cdn.optimizely.com/js/{0}.js", item);
-                    requiredResources.RequireScript(pathScript, "EPiServer.Optimizely").AtHeader();
+                    requiredResources.RequireScript(pathScript, "EPiServer.Optimizely." + item).AtHeader();
                 }
             }
             //add script custom
