@@ -29,7 +29,7 @@ namespace Jallenor.Tests
                 pages: [ { id: 51, project_id: 1, name: 'Home', category: 'home', archived: false },
                          { id: 52, project_id: 1, name: 'Gone', archived: true } ],
                 events: [ { id: 31, project_id: 1, name: 'Bought', event_type: 'custom', category: 'purchase', archived: false },
-                          { id: 51, project_id: 1, name: 'Home viewed', event_type: 'pageview', archived: false },
+                          { id: 32, project_id: 1, name: 'Home viewed', event_type: 'pageview', page_id: 51, archived: false },
                           { id: 33, project_id: 1, name: 'Clicked', event_type: 'click', category: 'other', page_id: 51, archived: false },
                           { id: 34, project_id: 1, name: 'Retired', event_type: 'custom', archived: true } ],
                 results: { '11': {
@@ -62,7 +62,7 @@ namespace Jallenor.Tests
             Assert.NotNull(shop.ExperimentsHelper[0].ExperimentResults);
             Assert.Null(shop.ExperimentsHelper[1].ExperimentResults);
             Assert.Equal(new[] { "Home" }, shop.Pages.Select(item => item.Name));
-            Assert.Equal(new long?[] { 31, 51, 33 }, shop.Events.Select(item => item.IdOriginal));
+            Assert.Equal(new long?[] { 31, 32, 33 }, shop.Events.Select(item => item.IdOriginal));
             Assert.Equal(100, shop.Audiences.Count);
             Assert.Equal(new long[] { 21 }, data.ProjectData[1].ExperimentsHelper.Select(item => item.ExperimentId));
         }

@@ -826,12 +826,12 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                     foreach (var itemPagemEvent in eventPageList)
                     {
                         category = "";
-                        // Page view events take their category from the page with the same id, and
-                        // the category stays empty when no such page is found. Other non-custom
-                        // events use their own category.
+                        // Page view events take their category from their page, and the category
+                        // stays empty when no such page is found. Other non-custom events use
+                        // their own category.
                         if (itemPagemEvent.EventType == "pageview")
                         {
-                            var pageItem = listPages.FirstOrDefault(item => item.IdOriginal == itemPagemEvent.IdOriginal);
+                            var pageItem = listPages.FirstOrDefault(item => item.IdOriginal == itemPagemEvent.PageId);
                             if (pageItem != null)
                             {
                                 category = pageItem.Category;
