@@ -92,6 +92,9 @@ namespace Jallenor.Tests
             var days = new VisitorGroup { Name = "Weekdays", CriteriaOperator = CriteriaOperator.And, Criteria = new List<VisitorGroupCriterion> { new VisitorGroupCriterion { Model = new TimeOfDayModel { EndTime = new DateTime(2000, 1, 1, 17, 0, 0), Monday = true, Friday = true } } } };
             OptimizelyBusiness.SaveAudience(1, days, config);
             Assert.EndsWith("monday,friday", (string)StoredConditions("Weekdays")[1][1][1]["value"]);
+            var mornings = new VisitorGroup { Name = "Mornings", CriteriaOperator = CriteriaOperator.And, Criteria = new List<VisitorGroupCriterion> { new VisitorGroupCriterion { Model = new TimeOfDayModel { StartTime = new DateTime(2000, 1, 1, 9, 0, 0), Monday = true } } } };
+            OptimizelyBusiness.SaveAudience(1, mornings, config);
+            Assert.Equal(new[] { "09:00", "", "monday" }, ((string)StoredConditions("Mornings")[1][1][1]["value"]).Split('_'));
 
             var other = new VisitorGroup { Name = "Returning", Criteria = new List<VisitorGroupCriterion> { new VisitorGroupCriterion { Model = new object() }, and.Criteria[0] } };
             OptimizelyBusiness.SaveAudience(1, other, config);

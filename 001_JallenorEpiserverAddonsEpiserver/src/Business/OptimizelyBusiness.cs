@@ -149,7 +149,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                     {
                         criteria = SetCriteriaBefore(criteria, visitorGroupFound, firstTime);
                         // With both times and two days set, the value reads
-                        // "09:00_17:00_monday,friday".
+                        // "09:00_17:00_monday,friday"; a time not set leaves its place empty.
                         criteria += "[\"or\",{\"type\": \"time_and_day\", \"value\":\"";
                         var dateCriteria = (TimeOfDayModel)item.Model;
                         if (dateCriteria.StartTime.HasValue)
@@ -157,10 +157,13 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                             criteria += dateCriteria.StartTime.Value.ToString("HH:mm");
                         }
 
+                        criteria += "_";
                         if (dateCriteria.EndTime.HasValue)
                         {
-                            criteria += "_" + dateCriteria.EndTime.Value.ToString("HH:mm") + "_";
+                            criteria += dateCriteria.EndTime.Value.ToString("HH:mm");
                         }
+
+                        criteria += "_";
 
                         var daysCriteria = GetDaysCriteria(dateCriteria);
 
