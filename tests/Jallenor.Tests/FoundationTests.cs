@@ -66,6 +66,7 @@ namespace Jallenor.Tests
 
             Assert.Null(CacheHandler.Get<string>("test-null", () => null, true));
             Assert.Equal("nullData", CacheHandler.GetValue("test-null"));
+            Assert.Null(CacheHandler.Get("test-null", load, true));
             CacheHandler.DeleteForKey("test-key");
             CacheHandler.DeleteForKey("test-null");
         }

@@ -21,7 +21,13 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
                 return ProcessCache(cacheId, getItemCallback, insertNull);
             }
 
-            var cachedVersion = CacheManager.Get(cacheId) as T;
+            var cachedValue = CacheManager.Get(cacheId);
+            if ("nullData".Equals(cachedValue))
+            {
+                return null;
+            }
+
+            var cachedVersion = cachedValue as T;
             if (cachedVersion == null)
             {
                 
