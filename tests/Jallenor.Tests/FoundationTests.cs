@@ -42,6 +42,7 @@ namespace Jallenor.Tests
         [Fact]
         public void CacheKeysAreMergedClearedAndRemovedByProject()
         {
+            Assert.Null(new ConfigOptimizelyIntegrationController().ClearCache());
             new CacheKeyDds("a_1").Save(false);
             new CacheKeyDds("b_12").Save(false);
             new CacheKeyDds("a_1").Save(false);

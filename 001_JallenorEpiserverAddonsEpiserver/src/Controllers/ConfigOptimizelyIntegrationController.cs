@@ -25,7 +25,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
         /// <returns></returns>
         public ActionResult ClearCache()
         {
-            CacheKeyDds data = CacheKeyDds.GetCacheKeysDdds();
+            CacheKeyDds data = CacheKeyDds.GetCacheKeysDdds() ?? new CacheKeyDds();
             foreach (string item in data.KeysCache)
             {
                 CacheHandler.DeleteForKey(item);
