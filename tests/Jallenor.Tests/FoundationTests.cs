@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
-using System.Web.Helpers;
 using System.Web.Mvc;
 using System.Web.Routing;
 using System.Xml;
