@@ -166,7 +166,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
             }
 
             // Process information
-            var flag = true;
+            var isSelected = true;
             if (config != null)
             {
                 var personalToken = config.PersonalToken;
@@ -215,7 +215,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                             break;
                     }
                     manageProjects.Add(projectExperiment);
-                    flag = false;
+                    isSelected = false;
                 }
 
                 if (projectHelper != null)
@@ -230,12 +230,12 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                         {
                             var manageProject = new OptimizelyProjectExperimentModel
                             {
-                                Selected = flag,
+                                Selected = isSelected,
                                 ProjectId = itemProjectInformation.ProjectId,
                                 ProjectName = itemProjectInformation.Project.Name
                             };
 
-                            if (flag)
+                            if (isSelected)
                             {
                                 switch (tab)
                                 {
@@ -254,7 +254,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                                 }
                             }
 
-                            flag = false;
+                            isSelected = false;
                             manageProjects.Add(manageProject);
                         }
                     }
@@ -378,7 +378,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
             // Only the first experiment in cache order is marked selected and gets its variations
             // built. The others carry just their summary fields, so a dashboard with many
             // experiments does not compute variations for each one.
-            var flag = true;
+            var isSelected = true;
             var projectResultItem = optimizelyDataDds.ProjectData.FirstOrDefault(item => item.ProjectId == projectId);
             var config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
 
@@ -414,18 +414,18 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                     {
                         var model = new OptimizelyExperimentModel
                         {
-                            Selected = flag,
+                            Selected = isSelected,
                             ExperimentId = experimentItem.ExperimentId,
                             Created = experimentItem.Experiment.Created.HasValue ? experimentItem.Experiment.Created.Value.ToString("dd MMM yyyy") : "",
                             ExperimentName = experimentItem.Experiment.Name
                         };
-                        if (flag)
+                        if (isSelected)
                         {
                             // The same force flag is passed down, so a forced refresh here also
                             // reloads the project's events before the variations are built.
                             model.Variations = ProcessVariation(projectResultItem, experimentItem, optimizelyDataDds, forceRefreshCache);
                         }
-                        flag = false;
+                        isSelected = false;
                         models.Add(model);
                     }
                 }
