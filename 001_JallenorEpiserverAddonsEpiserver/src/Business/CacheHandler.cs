@@ -8,9 +8,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business
     {
         public static object GetValue(string cacheId)
         {
-            var cachedVersion = CacheManager.Get(cacheId);
-
-            return cachedVersion;
+            return CacheManager.Get(cacheId);
         }
 
         public static T Get<T>(string cacheId, System.Func<T> getItemCallback, bool insertNull = false, bool forceRefreshCache = false) where T : class

@@ -51,7 +51,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
                     JsonRequestBehavior.AllowGet);
             }
              
-            return Json(new { Success = false, IsLicenseError = false, ErrorMessage = ex.Message.ToString(), StatusCode = 400 }, JsonRequestBehavior.AllowGet);
+            return Json(new { Success = false, IsLicenseError = false, ErrorMessage = ex.Message, StatusCode = 400 }, JsonRequestBehavior.AllowGet);
         }
 
         private void ProcessInnerExceptions(Exception ex)
@@ -69,8 +69,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
 
         private IOptimizelyStore GetOptimizelyStore()
         {
-            IOptimizelyStore optimizelyStore = new OptimizelyDdsStore();
-            return optimizelyStore;
+            return new OptimizelyDdsStore();
         }
 
         private void SaveWinner(int referenceIdNumber, IContentRepository contentRepository, Optimizely.Client.Data.Common.Change changeItem)
@@ -195,7 +194,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
                 List<OptimizelyBlockItemModel> oList = new List<OptimizelyBlockItemModel>();
                 var contentLocator = ServiceLocator.Current.GetInstance<IContentRepository>();
                 ContentReference refPage = new ContentReference(pageReferenceId);
-                var currentPage = contentLocator.Get<PageData>(refPage) as PageData;
+                var currentPage = contentLocator.Get<PageData>(refPage);
                 if (currentPage != null)
                 {
 
@@ -245,8 +244,6 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
             try
             {
                 OptimizelyBusiness.ValidateStatusLicense();
-                List<OptimizelyProjectModel> lstProjectResult = new List<OptimizelyProjectModel>();
-               
                 config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
                 if (config != null)
                 {
@@ -346,7 +343,6 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
             try
             {
                 OptimizelyBusiness.ValidateStatusLicense();
-                List<OptimizelyVisitorGroupItemModel> lstVisitorGroup = new List<OptimizelyVisitorGroupItemModel>();
                 IVisitorGroupRepository visitorGroupRepository = ServiceLocator.Current.GetInstance<IVisitorGroupRepository>();
 
                 var oVisitorGroup = visitorGroupRepository.List().FirstOrDefault(item => item.Id == visitorGroupId);

@@ -57,8 +57,7 @@ namespace Jallenor.Optimizely.Client.Api
         {
             // Passing 0 as the campaign identifier means ListExperimentsAsync sends no
             // campaign_id, so only project_id filters the list.
-            var experiments = await ListExperimentsAsync(continueOnCapturedContext, projectId, 0, perPage, page, includeClassic).ConfigureAwait(continueOnCapturedContext);
-            return experiments;
+            return await ListExperimentsAsync(continueOnCapturedContext, projectId, 0, perPage, page, includeClassic).ConfigureAwait(continueOnCapturedContext);
         }
 
         /// <summary>
@@ -89,8 +88,7 @@ namespace Jallenor.Optimizely.Client.Api
         {
             // Passing 0 as the project identifier means ListExperimentsAsync sends no project_id,
             // so only campaign_id filters the list.
-            var experiments = await ListExperimentsAsync(continueOnCapturedContext, 0, campaignId, perPage, page, includeClassic).ConfigureAwait(continueOnCapturedContext);
-            return experiments;
+            return await ListExperimentsAsync(continueOnCapturedContext, 0, campaignId, perPage, page, includeClassic).ConfigureAwait(continueOnCapturedContext);
         }
 
         /// <summary>

@@ -15,6 +15,6 @@ namespace Jallenor.Optimizely.Client.Util
         /// <summary>
         /// Null when unset; callers expect a "mm:ss" string and ignore anything else.
         /// </summary>
-        public static string TimeOutResponse => ConfigurationManager.AppSettings[_configPrefix + "TimeoutResponse"] ?? null;
+        public static string TimeOutResponse => ConfigurationManager.AppSettings[_configPrefix + "TimeoutResponse"];
     }
 }

@@ -70,7 +70,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                 // An explicit projectId wins; otherwise the first configured project is the
                 // default. If neither is in the filtered list, no project is preselected here and
                 // the loop below selects the first remaining one.
-                var firstProject = projectId.HasValue ? projects.FirstOrDefault(item => item.IdOriginal == Convert.ToInt64(projectId.Value)) : projects.FirstOrDefault(item => item.IdOriginal == Convert.ToInt64(projectIdDefault));
+                var firstProject = projectId.HasValue ? projects.FirstOrDefault(item => item.IdOriginal == projectId.Value) : projects.FirstOrDefault(item => item.IdOriginal == Convert.ToInt64(projectIdDefault));
                 if (firstProject != null)
                 {
                     var projectItem = new OptimizelyProjectExperimentModel
@@ -215,7 +215,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                         {
                             experimentItem.Variations = ProcessVariation(experiment, personalToken, forceRefreshCache);
                         }
-                        isSelected = false; ;
+                        isSelected = false;
                         result.Add(experimentItem);
                     }
                 }

@@ -75,7 +75,6 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
         /// </summary>
         private List<OptimizelyVariationModel> ProcessVariation(OptimizelyProjectHelper optimizelyProjectHelper, OptimizelyExperimentHelper experimentItem, OptimizelyDataDds optimizelyDataDds, bool forceRefreshCache = false)
         {
-            var item = experimentItem.ExperimentResults;
             var config = ConfigOptimizelyIntegrationDds.GetOptimizelyIntegrationConfiguration();
 
             if (forceRefreshCache && config != null && optimizelyProjectHelper != null)
@@ -88,7 +87,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
 
             var events = optimizelyProjectHelper.Events;
 
-            return OptimizelyBusiness.ProcessVariation(experimentItem.Experiment, item, events);
+            return OptimizelyBusiness.ProcessVariation(experimentItem.Experiment, experimentItem.ExperimentResults, events);
         }
 
         public List<OptimizelyProjectExperimentModel> GetInitialData(long? projectId, string tab, bool? forceRefreshCache)
@@ -180,7 +179,7 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Business.Optimizely
                 OptimizelyProjectHelper projectSelect = null;
                 if (projectId != null)
                 {
-                    projectSelect = projectHelper.FirstOrDefault(item => item.ProjectId == Convert.ToInt64(projectId.Value));
+                    projectSelect = projectHelper.FirstOrDefault(item => item.ProjectId == projectId.Value);
                 }
                 else
                 {
