@@ -236,8 +236,8 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
         [System.Web.Mvc.HttpPost()]
         public ActionResult SetWinner(long? projectId, long? experimentId, long? variationId)
         {
-            string ceuIdString = "";
-            int ceuIdNumber = 0;
+            string blockIdString = "";
+            int blockIdNumber = 0;
             ConfigOptimizelyIntegrationDds config;
             IContentRepository contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
@@ -264,28 +264,28 @@ namespace Jallenor.Episerver.Addons.EpiserverOptimizelyPlus.Controllers
                             {
                                 if (change.CssSelector != null)
                                 {
-                                    ceuIdString = change.CssSelector.Replace(".OptimizelyKey", "");
-                                    ceuIdNumber = 0;
+                                    blockIdString = change.CssSelector.Replace(".OptimizelyKey", "");
+                                    blockIdNumber = 0;
 
-                                    if (int.TryParse(ceuIdString, out ceuIdNumber))
+                                    if (int.TryParse(blockIdString, out blockIdNumber))
                                     {
-                                        SaveWinner(ceuIdNumber, contentRepository, change);
+                                        SaveWinner(blockIdNumber, contentRepository, change);
                                         helper.DeleteExperiment(experimentId.Value);
                                     }
                                     else
                                     {
-                                        int index = ceuIdString.IndexOf(">");
+                                        int index = blockIdString.IndexOf(">");
                                         if (index != -1)
                                         {
-                                            if (int.TryParse(ceuIdString.Substring(0, index).Trim(), out ceuIdNumber))
+                                            if (int.TryParse(blockIdString.Substring(0, index).Trim(), out blockIdNumber))
                                             {
-                                                SaveWinner(ceuIdNumber, contentRepository, change);
+                                                SaveWinner(blockIdNumber, contentRepository, change);
                                                 helper.DeleteExperiment(experimentId.Value);
                                             }
                                         }
-                                        else if ((index = ceuIdString.IndexOf(" ")) != -1 && int.TryParse(ceuIdString.Substring(0, index).Trim(), out ceuIdNumber))
+                                        else if ((index = blockIdString.IndexOf(" ")) != -1 && int.TryParse(blockIdString.Substring(0, index).Trim(), out blockIdNumber))
                                         {
-                                            SaveWinner(ceuIdNumber, contentRepository, change);
+                                            SaveWinner(blockIdNumber, contentRepository, change);
                                             helper.DeleteExperiment(experimentId.Value);
                                         }
                                     }
